@@ -4,8 +4,13 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.AspNetCore;
+using Microsoft.AspNetCore.Authentication;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
+using GALREVAN.Dictionary.Business;
+using Stubs;
 
-namespace GALREVAN.Dictionary.SysParam.Apis
+namespace GALREVAN.Dictionary.Host.SysParam.Apis
 {
     /// <summary>
     /// Hosts the service on the default host builder, with the request pipeline defined by Startup.
@@ -27,14 +32,29 @@ namespace GALREVAN.Dictionary.SysParam.Apis
 
     public class Startup
     {
+        public Startup(IConfiguration configuration)
+        {
+            Configuration = configuration;
+        }
+
+        public IConfiguration Configuration { get; }
+
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
+            services.AddControllers();
+            services.AddApiVersioning();
+            services.AddDbContext<DictionaryDbContext>(options => options.UseSqlite(Configuration.GetConnectionString("Dictionary")));
+            // The stand-in in stubs/ signs requests in, in place of the sign-in service.
+            services.AddAuthentication(HeaderAuthenticationHandler.SchemeName)
+                .AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>(HeaderAuthenticationHandler.SchemeName, null);
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
-        public void Configure(IApplicationBuilder app, IWebHostEnvironment env)
+        public void Configure(IApplicationBuilder app, IWebHostEnvironment env, DictionaryDbContext context)
         {
+            context.Database.EnsureCreated();
+
             // The detailed exception page is only enabled in Development.
             if (env.IsDevelopment())
             {
@@ -43,6 +63,8 @@ namespace GALREVAN.Dictionary.SysParam.Apis
 
             // Routing must be added before UseEndpoints so the root mapping can be matched.
             app.UseRouting();
+            app.UseAuthentication();
+            app.UseAuthorization();
 
             app.UseEndpoints(endpoints =>
             {
@@ -51,6 +73,7 @@ namespace GALREVAN.Dictionary.SysParam.Apis
                 {
                     await context.Response.WriteAsync("Hello World!");
                 });
+                endpoints.MapControllers();
             });
         }
     }
