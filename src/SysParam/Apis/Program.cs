@@ -48,6 +48,7 @@ namespace GALREVAN.Dictionary.Host.SysParam.Apis
             // The stand-in in stubs/ signs requests in, in place of the sign-in service.
             services.AddAuthentication(HeaderAuthenticationHandler.SchemeName)
                 .AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>(HeaderAuthenticationHandler.SchemeName, null);
+            services.AddScoped<ISysParamCategoryRepository, SysParamCategoryRepository>();
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
