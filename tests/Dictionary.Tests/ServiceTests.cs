@@ -62,6 +62,11 @@ namespace Dictionary.Tests
         private static async Task<string> CreateCategory(HttpClient client, string key, string value = "v")
             => (string)(await Data(client.PostAsJsonAsync(Categories, new { key, value })))["id"];
 
+        private const string Params = "/v1.0/sys-params";
+
+        private static Task<JsonNode> CreateParam(HttpClient client, string key, string value = "v", string categoryKey = "general")
+            => Data(client.PostAsJsonAsync(Params, new { key, value, categoryKey }));
+
         private static string[] Keys(JsonNode page) => page["content"].AsArray().Select(x => (string)x["key"]).ToArray();
 
         [Fact]
@@ -153,6 +158,99 @@ namespace Dictionary.Tests
             Assert.Empty(Keys(await Data(other.GetAsync(Categories))));
             Assert.Null(await Data(other.GetAsync($"{Categories}/{id}")));
             Assert.Empty((await Data(other.PostAsJsonAsync($"{Categories}/delete/many", new[] { id }))).AsArray());
+        }
+
+        [Fact]
+        public async Task ListParamsSortsAndPages()
+        {
+            var client = Client(Guid.NewGuid());
+            await CreateParam(client, "a");
+            await CreateParam(client, "b");
+            await CreateParam(client, "c");
+            var page = await Data(client.GetAsync($"{Params}?page=1&size=2&sort=-Key"));
+            Assert.Equal(new[] { "c", "b" }, Keys(page));
+            Assert.Equal(3, (int)page["totalRecords"]);
+        }
+
+        [Fact]
+        public async Task UiSettingsListOnlyThatCategoryWithoutSigningIn()
+        {
+            var applicationId = Guid.NewGuid();
+            await CreateParam(Client(applicationId), "theme", categoryKey: "ui-settings");
+            await CreateParam(Client(applicationId), "smtp", categoryKey: "mail");
+            var page = await Data(_factory.CreateClient().GetAsync($"/v1.0/ui-settings-params?applicationId={applicationId}"));
+            Assert.Equal(new[] { "theme" }, Keys(page));
+        }
+
+        [Fact]
+        public async Task ParamsByCategoryAddTheParentApplicationsWhenAsked()
+        {
+            var parentId = Guid.NewGuid();
+            var client = Client(Guid.NewGuid());
+            await CreateParam(client, "own", categoryKey: "shared");
+            await CreateParam(client, "other", categoryKey: "elsewhere");
+            await CreateParam(Client(parentId), "inherited", categoryKey: "shared");
+            Assert.Equal(new[] { "own" }, Keys(await Data(client.GetAsync($"{Params}/shared/params"))));
+            Assert.Equal(new[] { "inherited", "own" }, Keys(await Data(client.GetAsync($"{Params}/shared/params?parentAppId={parentId}"))));
+        }
+
+        [Theory]
+        [InlineData("{0}")]
+        [InlineData("by-key/{1}")]
+        [InlineData("by-value/{2}")]
+        public async Task GetParamByIdKeyOrValue(string route)
+        {
+            var client = Client(Guid.NewGuid());
+            await CreateParam(client, "decoy", "other");
+            var id = (string)(await CreateParam(client, "wanted", "found"))["id"];
+            var param = await Data(client.GetAsync($"{Params}/{string.Format(route, id, "wanted", "found")}"));
+            Assert.Equal(id, (string)param["id"]);
+        }
+
+        [Fact]
+        public async Task CreateParamsShareTheCategoryOfTheirKey()
+        {
+            var client = Client(Guid.NewGuid());
+            var first = await CreateParam(client, "a", categoryKey: "new-category");
+            var second = await CreateParam(client, "b", categoryKey: "new-category");
+            Assert.Equal((string)first["categoryId"], (string)second["categoryId"]);
+            var category = (await Data(client.GetAsync(Categories)))["content"].AsArray().Single();
+            Assert.Equal((string)first["categoryId"], (string)category["id"]);
+            Assert.Equal("new-category", (string)category["value"]);
+        }
+
+        [Fact]
+        public async Task UpdateParam()
+        {
+            var client = Client(Guid.NewGuid());
+            var id = (string)(await CreateParam(client, "k", "old"))["id"];
+            Assert.Equal("new", (string)(await Data(client.PutAsJsonAsync($"{Params}/{id}", new { key = "k", value = "new" })))["value"]);
+            Assert.Equal("new", (string)(await Data(client.GetAsync($"{Params}/{id}")))["value"]);
+
+            var unknown = await client.PutAsJsonAsync($"{Params}/{Guid.NewGuid()}", new { key = "k" });
+            Assert.Equal(HttpStatusCode.BadRequest, unknown.StatusCode);
+            Assert.Equal("SysParamNotFound", (string)(await Body(unknown))["message"]);
+        }
+
+        [Fact]
+        public async Task DeleteParamAnswersItsIdAndKey()
+        {
+            var client = Client(Guid.NewGuid());
+            var id = (string)(await CreateParam(client, "gone"))["id"];
+            var deleted = await Data(client.DeleteAsync($"{Params}/{id}"));
+            Assert.Equal(id, (string)deleted["id"]);
+            Assert.Equal("gone", (string)deleted["name"]);
+            Assert.Null(await Data(client.GetAsync($"{Params}/{id}")));
+        }
+
+        [Fact]
+        public async Task DeleteManyParamsAnswersTheIdsDeleted()
+        {
+            var client = Client(Guid.NewGuid());
+            var id = (string)(await CreateParam(client, "a"))["id"];
+            var deleted = await Data(client.PostAsJsonAsync($"{Params}/delete/many", new[] { id, Guid.NewGuid().ToString() }));
+            Assert.Equal(new[] { id }, deleted.AsArray().Select(x => (string)x));
+            Assert.Empty(Keys(await Data(client.GetAsync(Params))));
         }
     }
 }

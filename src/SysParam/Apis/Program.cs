@@ -49,6 +49,7 @@ namespace GALREVAN.Dictionary.Host.SysParam.Apis
             services.AddAuthentication(HeaderAuthenticationHandler.SchemeName)
                 .AddScheme<AuthenticationSchemeOptions, HeaderAuthenticationHandler>(HeaderAuthenticationHandler.SchemeName, null);
             services.AddScoped<ISysParamCategoryRepository, SysParamCategoryRepository>();
+            services.AddScoped<ISysParamService, SysParamService>();
         }
 
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline.
