@@ -42,8 +42,8 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
                 // request.
                 Guid appId = applicationId ?? user.ApplicationId;
 
-                // The default filter "{ }" gives an empty query model.
-                var query = JsonConvert.DeserializeObject<SysParamCategoryQueryModel>(filter);
+                // The default filter "{ }" gives an empty query model, as does the literal "null".
+                var query = JsonConvert.DeserializeObject<SysParamCategoryQueryModel>(filter) ?? new SysParamCategoryQueryModel();
                 // Paging, sort and application are set after deserializing, so they override any
                 // such values in the filter JSON.
                 query.Sort = sort;

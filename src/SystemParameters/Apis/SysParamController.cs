@@ -62,7 +62,7 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
                 var application = applicationId ?? user.ApplicationId;
                 // The paging, sort and application fields are set after deserialization, so any
                 // values for them inside the filter JSON are overwritten.
-                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter);
+                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter) ?? new SysParamQueryModel();
                 queryModel.Sort = sort;
                 queryModel.PageSize = size;
                 queryModel.CurrentPage = page;
@@ -100,10 +100,9 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
             // which is what lets the [AllowAnonymous] route run without signing in.
             return await ExecuteFunction(async (Guid? appId) =>
             {
-                // The filter text must be a JSON object: the default "{}" yields an empty query
-                // model, while the literal "null" deserializes to null and the next line then
-                // throws.
-                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter);
+                // The filter text is a JSON object; the default "{}" and the literal "null" both
+                // yield an empty query model.
+                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter) ?? new SysParamQueryModel();
                 queryModel.Sort = sort;
                 // The default size of 9999 is meant to return every interface setting in one page.
                 queryModel.PageSize = size;
@@ -138,7 +137,7 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
             => await ExecuteFunction(async (user, applicationId) =>
             {
                 var application = applicationId ?? user.ApplicationId;
-                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter);
+                var queryModel = JsonConvert.DeserializeObject<SysParamQueryModel>(filter) ?? new SysParamQueryModel();
                 queryModel.Sort = sort;
                 queryModel.PageSize = size;
                 queryModel.CurrentPage = page;
