@@ -210,7 +210,7 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
                 // a non-blank key is resolved to an id.
                 if (!string.IsNullOrWhiteSpace(model.CategoryKey))
                 {
-                    var category = (await _sysParamCategoryRepository.FindAsync(appId, model.CategoryKey));
+                    var category = await _sysParamCategoryRepository.FindAsync(appId, model.CategoryKey);
                     // The category is created on demand, with both key and value set to the given
                     // key, so the first parameter posted under a new key also creates its
                     // category.
