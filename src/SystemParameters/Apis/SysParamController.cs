@@ -21,7 +21,7 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
     [ApiController]
     public class SysParamController : ApiControllerBase
     {
-        #region Contructors
+        #region Constructors
 
         private readonly ISysParamService _sysParamService;
         private readonly ISysParamCategoryRepository _sysParamCategoryRepository;
@@ -224,7 +224,7 @@ namespace GALREVAN.Dictionary.SystemParameters.Apis
                     model.CategoryId = category.Id;
                 }
 
-                // Going by its name, this mapper skips null source members, so fields the client
+                // This mapper skips null source members, so fields the client
                 // leaves out are not written onto the entity.
                 var mapper = AutoMapperUtils.GetIgnoreNullMapper<SysParamRequestModel, SysParam>();
                 var sysParam = mapper.Map<SysParamRequestModel, SysParam>(model);
